@@ -86,7 +86,7 @@ namespace PelveLor
 
         /// <summary>
         /// Runs on the drag source after a completed drop and removes the dragged item from the
-        /// list it came from. OnDropInfo has already inserted it at the target, so the item ends up
+        /// list it came from. OnDropInfo inserts it at the target after this, so the item ends up
         /// moved, not copied.
         /// </summary>
         private void OnDragInfo(object sender, DragDropEventArgs e)
@@ -96,9 +96,8 @@ namespace PelveLor
                 ItemsControl parent = Telerik.Windows.Controls.ControlExtensions.FindItemsConrolParent(e.Options.Source);
                 IList dropTarget = parent.ItemsSource as IList;
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
-                // Remove drops the first matching reference. The item was inserted into the target
-                // before this runs, so a reorder within one list depends on Remove finding the
-                // right occurrence.
+                // Remove drops the first matching reference. The item is inserted into the target
+                // only after this runs, so the list holds it once here.
                 dropTarget.Remove(operation.Payload);
             }
         }
