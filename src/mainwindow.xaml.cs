@@ -384,8 +384,7 @@ namespace PelveLor
         }
         /// <summary>
         /// Rebuilds the list in name order with new ListBoxItem instances, which drops any "[Done]"
-        /// or "[Failed]" suffixes and Tag values. The Content passed in is the display text, which
-        /// may already carry a suffix.
+        /// or "[Failed]" suffixes and Tag values.
         /// </summary>
         private void ListSort(ref ListBox data)
         {
@@ -393,7 +392,7 @@ namespace PelveLor
 
             foreach (ListBoxItem item in data.Items)
             {
-                sortList.Add(new MyObject(item.Content as string, item.ToolTip as string));
+                sortList.Add(new MyObject(System.IO.Path.GetFileName(item.ToolTip as string), item.ToolTip as string));
             }
             sortList.Sort();
             //clear
