@@ -235,15 +235,15 @@ namespace PelveLor
                         }
                         #endregion
                     }
-                } while (!streamReader.EndOfStream);
+                } while (!streamReader.EndOfStream || strBuffer.Length > 0);
 
                 // The last cue has no following SYNC to end it, so it is given 5 seconds. For
                 // example, Time 60000 gives Time2 65000.
                 tmp.Num = subLists.Count + 1;
                 tmp.Time2 = 5000 + tmp.Time;
                 // Removes the closing tags that end up in the last cue's text. The match is
-                // case-sensitive.
-                tmp.Text = System.Text.RegularExpressions.Regex.Replace(tmp.Text, "</BODY>", " ");
+                // case-sensitive. A last SYNC with no text gives an empty cue.
+                tmp.Text = System.Text.RegularExpressions.Regex.Replace(tmp.Text ?? "", "</BODY>", " ");
                 tmp.Text = System.Text.RegularExpressions.Regex.Replace(tmp.Text, "</SAMI>", " ");
                 subLists.Add(tmp);
             }

@@ -70,6 +70,19 @@ namespace PelveLor.Tests
         }
 
         [Fact]
+        public void LastSyncIsMergedWhenTheFileEndsWithIt()
+        {
+            string srt = Write("episode.srt", Srt);
+            string head = "<SAMI>\n<BODY>\n<SYNC Start=1000><P Class=KRCC>\nfirst cue\n<SYNC Start=3000><P Class=KRCC>";
+
+            Assert.True(SMIMerge.Instance.DoMerge(Write("text.smi", head + "\nsecond cue</BODY></SAMI>"), srt, outFolder, true));
+            Assert.Contains("<SYNC Start=3000><P Class=KRCC>\r\nsecond cue", File.ReadAllText(Merged("text")));
+
+            Assert.True(SMIMerge.Instance.DoMerge(Write("empty.smi", head + "\n"), srt, outFolder, true));
+            Assert.Contains("<SYNC Start=3000><P Class=KRCC>\r\n", File.ReadAllText(Merged("empty")));
+        }
+
+        [Fact]
         public void UnknownFormatFailsWithoutWritingAFile()
         {
             string vtt = Write("movie.vtt", "\nWEBVTT\n\n00:00.000 --> 00:01.000\ntext\n");
