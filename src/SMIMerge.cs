@@ -420,7 +420,9 @@ namespace PelveLor
                                 }
                                 else
                                 {
-                                    loopstate = SRTconvState.Number;
+                                    // Without a start and an end time the cue is skipped: lines
+                                    // are passed over until the next time line.
+                                    loopstate = SRTconvState.Time;
                                 }
                             }
                             break;
