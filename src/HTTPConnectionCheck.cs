@@ -20,13 +20,12 @@ namespace PelveLor
             else 
             {
                 string[] hostString = { "www.google.com", "www.yahoo.com" };
-                try
+                using (Ping ping = new Ping())
                 {
-                    using (Ping ping = new Ping())
+                    foreach (String host in hostString)
                     {
-                        foreach (String host in hostString)
+                        try
                         {
-                           
                             // The timeout is 300 ms per host, so with two hosts the check can
                             // block the calling thread for about 600 ms.
                             PingReply replay = ping.Send(host, 300);
@@ -36,10 +35,10 @@ namespace PelveLor
                                 break;
                             }
                         }
+                        catch (Exception)
+                        {
+                        }
                     }
-                }
-                catch (Exception)
-                {
                 }
             }
             return connectionAvailable;
@@ -72,7 +71,12 @@ namespace PelveLor
                 //Any exception will returns false.
                 catch (WebException webException)
                 {
-                   
+                    // A status other than 200 throws with the response attached; closing it
+                    // releases the connection.
+                    if (webException.Response != null)
+                    {
+                        webException.Response.Close();
+                    }
                     return false;
                 }
          }
