@@ -287,10 +287,14 @@ namespace PelveLor
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            // The default "result" folder is never saved, so isfirst_st stays set and later starts
-            // keep using the current directory default.
+            // The default "result" folder itself is never saved: isfirst_st is set again, so later
+            // starts use the current directory default.
             if (string.Compare(TB_OutputFolder.Text, System.IO.Directory.GetCurrentDirectory() + @"\result") == 0)
-            { return; }
+            {
+                Properties.Settings.Default.isfirst_st = true;
+                Properties.Settings.Default.Save();
+                return;
+            }
             Properties.Settings.Default.isfirst_st = false;
             Properties.Settings.Default.OutputFolder_st = TB_OutputFolder.Text;
             Properties.Settings.Default.Save();
