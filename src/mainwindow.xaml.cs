@@ -383,6 +383,9 @@ namespace PelveLor
         {
             System.Diagnostics.Process myProcess = new System.Diagnostics.Process();
             string filename = TB_OutputFolder.Text;
+            // Starting a folder that does not exist throws, so nothing opens before a merge has
+            // made it.
+            if (!System.IO.Directory.Exists(filename)) return;
             myProcess.StartInfo.FileName = filename;
             myProcess.Start();
         }
@@ -444,7 +447,8 @@ namespace PelveLor
                     srt.Content = System.IO.Path.GetFileName((string)srt.ToolTip) + " [Failed]";
                 }
             }
-            // Opens the output folder after all pairs run, whether each one succeeded or failed.
+            // Opens the output folder after all pairs run, whether each one succeeded or failed, once
+            // it exists.
             OpenExplorer();
         }
 
