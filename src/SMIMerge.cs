@@ -116,7 +116,7 @@ namespace PelveLor
             }
         }
 
-        private StringBuilder GetDatafromSMI(string fpath, string encode)
+        private StringBuilder GetDatafromSMI(string fpath, string className)
         {
             List<SubtitleData> subLists = new List<SubtitleData>();
             subLists.Clear();
@@ -199,7 +199,7 @@ namespace PelveLor
                                     idx_p_end = strBuffer.ToString().IndexOf(">", idx_p_start, StringComparison.CurrentCultureIgnoreCase);
 
                                     // The original <P> tag, including its Class, is dropped here.
-                                    // The output supplies its own class from encode.
+                                    // The output supplies its own class from className.
                                     strBuffer.Remove(idx_p_start, (idx_p_end + 1) - idx_p_start);
 
                                     loopState = SMIConvState.FindContent;
@@ -248,13 +248,13 @@ namespace PelveLor
                 subLists.Add(tmp);
             }
 
-            #region Create SRT
+            #region Create SAMI format string
             StringBuilder _return = new StringBuilder();
 
             foreach (var subtitle in subLists)
             {
                 // In this SMI output only start times are written, and Time2 is not used.
-                _return.Append(string.Format("<SYNC Start={0}><P Class={2}>\r\n{1}", subtitle.Time, subtitle.Text, encode));
+                _return.Append(string.Format("<SYNC Start={0}><P Class={2}>\r\n{1}", subtitle.Time, subtitle.Text, className));
                 _return.AppendLine();
             }
             #endregion
@@ -264,7 +264,7 @@ namespace PelveLor
         /// The first argument's block is written right after the header, and the second follows it.
         /// Sub_position only changes the order of the .ENCC and .KRCC style entries in the header.
         /// </summary>
-        private StringBuilder MergeSMI(StringBuilder eng, StringBuilder kor, bool Sub_position)
+        private StringBuilder MergeSMI(StringBuilder kor, StringBuilder eng, bool Sub_position)
         {
             StringBuilder tmpBuilder = new StringBuilder();
 
@@ -315,30 +315,30 @@ namespace PelveLor
             #endregion
             tmpBuilder.Append(samisrc);
             tmpBuilder.AppendLine();
-            tmpBuilder.Append(eng.ToString());
-            tmpBuilder.AppendLine();
             tmpBuilder.Append(kor.ToString());
+            tmpBuilder.AppendLine();
+            tmpBuilder.Append(eng.ToString());
             tmpBuilder.AppendLine();
             tmpBuilder.Append(@"</BODY></SAMI>");
 
             return tmpBuilder;
         }
-        private void MakeFile(StringBuilder MergeSMI, string outpath, string fname)
+        private void MakeFile(StringBuilder content, string outpath, string fname)
         {
             string justname = Path.GetFileNameWithoutExtension(fname);
 
             // The output is named after the file passed as fname (the Korean path), with an .smi
             // extension.
-            string full_path = outpath + "\\" + Path.GetFileNameWithoutExtension(fname) + ".smi";
+            string full_path = outpath + "\\" + justname + ".smi";
 
             // Encoding.UTF8 writes a byte order mark. With append set to false, an existing file
             // of the same name is overwritten.
-            StreamWriter sb = new StreamWriter(full_path, false, Encoding.UTF8);
-            sb.Write(MergeSMI.ToString());
-            sb.Close();
+            StreamWriter writer = new StreamWriter(full_path, false, Encoding.UTF8);
+            writer.Write(content.ToString());
+            writer.Close();
         }
         private enum SRTconvState {InitialPosition = 0, Number = 1, Time = 2,  Text = 3}
-        private StringBuilder GetDatafromSRT(string fpath, string encode)
+        private StringBuilder GetDatafromSRT(string fpath, string className)
         {
             List<SubtitleData> subLists = new List<SubtitleData>();
             StringBuilder _return = new StringBuilder();
@@ -348,7 +348,7 @@ namespace PelveLor
             {
                 string line;
                 bool isMultiline = false;
-                SubtitleData tmp; tmp = new SubtitleData();
+                SubtitleData tmp = new SubtitleData();
                 SRTconvState loopstate = SRTconvState.InitialPosition;
                
 
@@ -468,11 +468,11 @@ namespace PelveLor
                     // Cues whose text is exactly one space produce no output.
                     if (subtitle.Text != " ")
                     {
-                        _return.Append(string.Format("<SYNC Start={0}><P Class={2}>\r\n{1}", subtitle.Time, subtitle.Text, encode));
+                        _return.Append(string.Format("<SYNC Start={0}><P Class={2}>\r\n{1}", subtitle.Time, subtitle.Text, className));
                         _return.AppendLine();
 
                         // An &nbsp; entry at the end time clears the cue from the screen.
-                        _return.Append(string.Format("<SYNC Start={0}><P Class={1}>&nbsp;", subtitle.Time2, encode));
+                        _return.Append(string.Format("<SYNC Start={0}><P Class={1}>&nbsp;", subtitle.Time2, className));
                         _return.AppendLine();
                     }
                 }
