@@ -28,8 +28,8 @@ namespace PelveLor
                         {
                             // The timeout is 300 ms per host, so with two hosts the check can
                             // block the calling thread for about 600 ms.
-                            PingReply replay = ping.Send(host, 300);
-                            if (replay.Status == IPStatus.Success)
+                            PingReply reply = ping.Send(host, 300);
+                            if (reply.Status == IPStatus.Success)
                             {
                                 connectionAvailable = true;
                                 break;
@@ -57,7 +57,7 @@ namespace PelveLor
                     HttpWebRequest request = WebRequest.Create(strServer) as HttpWebRequest;
                     //Getting the Web Response.
                     HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                    //Returns TURE if the Status code == 200
+                    //Returns TRUE if the Status code == 200
                     if (HttpStatusCode.OK == response.StatusCode)
                     {
                         response.Close();
