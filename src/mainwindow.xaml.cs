@@ -133,7 +133,6 @@ namespace PelveLor
                 Storyboard dropCue = itemsPresenter.FindResource("DropStoryboard") as Storyboard;
                 dropCue.Begin();
                 FrameworkElement dropCueElement = (VisualTreeHelper.GetChild(target, 0) as FrameworkElement).FindName("DropCueElement") as FrameworkElement;
-                object item = e.Options.Payload;
                 FrameworkElement itemsPresenterElement = target.GetTemplateChild<FrameworkElement>("ItemsPresenterElement");
                 Panel panel = VisualTreeHelper.GetChild(itemsPresenterElement, 0) as Panel;
                 if (panel != null)
@@ -183,7 +182,6 @@ namespace PelveLor
             FrameworkElement destination = e.Options.Destination;
             if (e.Options.Status == DragStatus.QueryContinueDrag && destination is ListBoxItem)
             {
-                ItemsControl dropTarget = destination.FindItemsConrolParent();
                 // Hovering over the dragged item itself leaves the query unanswered, so no drop is
                 // offered there.
                 if (e.Options.Source == e.Options.Destination) return;
@@ -199,8 +197,6 @@ namespace PelveLor
             }
             if (e.Options.Status == DragStatus.QueryContinueDrag && destination is ListBox)
             {
-                ListBox dropTarget = destination as ListBox;
-                object item = e.Options.Payload;
                 e.QueryResult = true;
                 e.Handled = true;
             }
@@ -256,16 +252,13 @@ namespace PelveLor
                     }
                     if (bExsist == false)
                     {
-                        DragDropOperation operation = new DragDropOperation();
-                        operation.Payload = item;
-                        operation.DropPosition = DropPosition.After;
-                        dropTarget.Add(operation.Payload);
+                        dropTarget.Add(item);
                     }
                 }
 
                 // Sorting rebuilds every item, so any manual reorder done by dragging is lost
                 // after each file drop.
-                ListSort(ref listBox1);
+                ListSort(listBox1);
             }
         }
 
@@ -337,14 +330,11 @@ namespace PelveLor
                     }
                     if (bExsist == false)
                     {
-                        DragDropOperation operation = new DragDropOperation();
-                        operation.Payload = item;
-                        operation.DropPosition = DropPosition.After;
-                        dropTarget.Add(operation.Payload);
+                        dropTarget.Add(item);
                     }
                 }
 
-                ListSort(ref listBox2);
+                ListSort(listBox2);
             }
         }
 
@@ -393,7 +383,7 @@ namespace PelveLor
         /// Rebuilds the list in name order with new ListBoxItem instances, which drops any "[Done]"
         /// or "[Failed]" suffixes and Tag values.
         /// </summary>
-        private void ListSort(ref ListBox data)
+        private void ListSort(ListBox data)
         {
             List<MyObject> sortList = new List<MyObject>();
 
