@@ -40,10 +40,10 @@ namespace PelveLor
                 set { tooltip = value; }
             }
 
-            public MyObject(string value1, string value2)
+            public MyObject(string content, string tooltip)
             {
-                this.content = value1;
-                this.tooltip = value2;
+                this.content = content;
+                this.tooltip = tooltip;
             }
 
             //Content를 기준으로 소팅.
@@ -110,10 +110,10 @@ namespace PelveLor
             if (e.Options.Status == DragStatus.DropPossible && destination is ListBoxItem)
             {
                 ListBox target = Telerik.Windows.Controls.ControlExtensions.FindItemsConrolParent(destination) as ListBox;
-                FrameworkElement itemsPresenter = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
-                Storyboard dropCue = itemsPresenter.FindResource("DropStoryboard") as Storyboard;
+                FrameworkElement templateRoot = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
+                Storyboard dropCue = templateRoot.FindResource("DropStoryboard") as Storyboard;
                 dropCue.Begin();
-                FrameworkElement dropCueElement = (VisualTreeHelper.GetChild(target, 0) as FrameworkElement).FindName("DropCueElement") as FrameworkElement;
+                FrameworkElement dropCueElement = templateRoot.FindName("DropCueElement") as FrameworkElement;
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
                 UIElement parent = VisualTreeHelper.GetParent(destination) as UIElement;
                 Point location = destination.TransformToVisual(parent).Transform(new Point());
@@ -129,10 +129,10 @@ namespace PelveLor
             if (e.Options.Status == DragStatus.DropPossible && destination is ListBox)
             {
                 ListBox target = destination as ListBox;
-                FrameworkElement itemsPresenter = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
-                Storyboard dropCue = itemsPresenter.FindResource("DropStoryboard") as Storyboard;
+                FrameworkElement templateRoot = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
+                Storyboard dropCue = templateRoot.FindResource("DropStoryboard") as Storyboard;
                 dropCue.Begin();
-                FrameworkElement dropCueElement = (VisualTreeHelper.GetChild(target, 0) as FrameworkElement).FindName("DropCueElement") as FrameworkElement;
+                FrameworkElement dropCueElement = templateRoot.FindName("DropCueElement") as FrameworkElement;
                 FrameworkElement itemsPresenterElement = target.GetTemplateChild<FrameworkElement>("ItemsPresenterElement");
                 Panel panel = VisualTreeHelper.GetChild(itemsPresenterElement, 0) as Panel;
                 if (panel != null)
@@ -150,8 +150,8 @@ namespace PelveLor
                 {
                     target = Telerik.Windows.Controls.ControlExtensions.FindItemsConrolParent(e.Options.Destination) as ListBox;
                 }
-                FrameworkElement itemsPresenter = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
-                Storyboard dropCue = itemsPresenter.FindResource("DropStoryboard") as Storyboard;
+                FrameworkElement templateRoot = VisualTreeHelper.GetChild(target, 0) as FrameworkElement;
+                Storyboard dropCue = templateRoot.FindResource("DropStoryboard") as Storyboard;
                 dropCue.Stop();
             }
             if (e.Options.Status == DragStatus.DropComplete && destination is ListBoxItem)
@@ -421,20 +421,20 @@ namespace PelveLor
             {
                 // Pairs use position i in each list: list 1 is passed as the first file and list 2
                 // as the second.
-                ListBoxItem smi = (ListBoxItem)this.listBox1.Items[i];
-                ListBoxItem srt = (ListBoxItem)this.listBox2.Items[i];
+                ListBoxItem item1 = (ListBoxItem)this.listBox1.Items[i];
+                ListBoxItem item2 = (ListBoxItem)this.listBox2.Items[i];
                 // The path is read from ToolTip because Content gets a status suffix after a
                 // merge.
-                bool bDone = SMIMerge.Instance.DoMerge((string)smi.ToolTip, (string)srt.ToolTip, TB_OutputFolder.Text,(bool)radioButton1.IsChecked);
+                bool bDone = SMIMerge.Instance.DoMerge((string)item1.ToolTip, (string)item2.ToolTip, TB_OutputFolder.Text,(bool)radioButton1.IsChecked);
                 if (bDone)
                 {
-                    smi.Content = System.IO.Path.GetFileName((string)smi.ToolTip) + " [Done]";
-                    srt.Content = System.IO.Path.GetFileName((string)srt.ToolTip) + " [Done]";
+                    item1.Content = System.IO.Path.GetFileName((string)item1.ToolTip) + " [Done]";
+                    item2.Content = System.IO.Path.GetFileName((string)item2.ToolTip) + " [Done]";
                 }
                 else
                 {
-                    smi.Content = System.IO.Path.GetFileName((string)smi.ToolTip) + " [Failed]";
-                    srt.Content = System.IO.Path.GetFileName((string)srt.ToolTip) + " [Failed]";
+                    item1.Content = System.IO.Path.GetFileName((string)item1.ToolTip) + " [Failed]";
+                    item2.Content = System.IO.Path.GetFileName((string)item2.ToolTip) + " [Failed]";
                 }
             }
             // Opens the output folder after all pairs run, whether each one succeeded or failed, once
